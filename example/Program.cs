@@ -34,9 +34,10 @@ namespace Example
             string line;
             while ((line = Console.ReadLine()) != null)
             {
-                if (controls.ContainsKey(line.Trim().ToUpperInvariant()))
+                var key = line.Trim().ToUpperInvariant();
+                if (controls.ContainsKey(key))
                 {
-                    keys.Enqueue(line.Trim().ToUpperInvariant());
+                    keys.Enqueue(key);
                 }
             }
             // The game time of the frame in which the last key is down; the frame after it is its
@@ -46,7 +47,7 @@ namespace Example
             {
                 if (keys.Count > 0 && !Game.Waiting && Game.GameTime >= pressedAt + 1000)
                 {
-                    var key = keys.Dequeue();
+                    string key = keys.Dequeue();
                     Console.WriteLine($"(player presses {key})");
                     Game.Press(controls[key]);
                     pressedAt = Game.GameTime + Game.FrameStep;

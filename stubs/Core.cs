@@ -135,9 +135,8 @@ namespace CitizenFX.Core
         internal static readonly List<KeyValuePair<int, TaskCompletionSource<bool>>> Delays = new List<KeyValuePair<int, TaskCompletionSource<bool>>>();
         internal static int LastHandle;
         private static readonly List<Task> running = new List<Task>();
-        private static readonly Dictionary<int, int> pressedInFrame = new Dictionary<int, int>();
+        private static readonly Dictionary<int, int> pressedAt = new Dictionary<int, int>();
         private static readonly FrameContext context = new FrameContext();
-        private static int frame;
 
         public static int GameTime { get; private set; }
 
@@ -155,12 +154,11 @@ namespace CitizenFX.Core
         public static void Reset()
         {
             GameTime = 0;
-            frame = 0;
             LastHandle = 0;
             Ticks.Clear();
             Delays.Clear();
             running.Clear();
-            pressedInFrame.Clear();
+            pressedAt.Clear();
         }
 
         /// <summary>
@@ -168,13 +166,13 @@ namespace CitizenFX.Core
         /// </summary>
         public static void Press(int control)
         {
-            pressedInFrame[control] = frame + 1;
+            pressedAt[control] = GameTime + FrameStep;
         }
 
         internal static bool PressedFramesAgo(int control, int framesAgo)
         {
             int pressed;
-            return pressedInFrame.TryGetValue(control, out pressed) && pressed == frame - framesAgo;
+            return pressedAt.TryGetValue(control, out pressed) && pressed == GameTime - framesAgo * FrameStep;
         }
 
         /// <summary>
@@ -202,7 +200,6 @@ namespace CitizenFX.Core
         /// </summary>
         public static void NextFrame()
         {
-            frame++;
             GameTime += FrameStep;
             Run(() =>
             {

@@ -111,7 +111,7 @@ namespace SuicidalPersonOnLedge
             subject.BlockPermanentEvents = true;
             // Subscribed only after subject is assigned, because every ending calls
             // subject.Task.Jump().
-            Tick += Diaglogue;
+            Tick += Dialogue;
         }
         public override void OnStart(Ped player)
         {
@@ -272,7 +272,7 @@ namespace SuicidalPersonOnLedge
         /// its first await. Otherwise later ticks would re-enter the same stage while its lines are
         /// still playing.
         /// </summary>
-        public async Task Diaglogue()
+        public async Task Dialogue()
         {
             if (dialogue1)
             {

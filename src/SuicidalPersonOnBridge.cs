@@ -32,9 +32,9 @@ namespace SuicidalPersonOnLedge
         {
             // The flags start cleared, so no key is read until InitialSpeech sets dialogue1.
             dialogue1 = false;
-            dialogueA2 = false;
-            dialogueA3 = false;
-            dialogueA4 = false;
+            dialogue2 = false;
+            dialogue3 = false;
+            dialogue4 = false;
 
             // The constructor registered location 0. This re-registers the callout at the location
             // chosen for the player's department and callsign.
@@ -263,11 +263,11 @@ namespace SuicidalPersonOnLedge
             Notification("OR, press H to agree with the subject");
         }
         bool dialogue1 = false;
-        bool dialogueA2 = false;
-        bool dialogueA3 = false;
-        bool dialogueA4 = false;
+        bool dialogue2 = false;
+        bool dialogue3 = false;
+        bool dialogue4 = false;
         /// <summary>
-        /// Runs on every tick. The flags form a chain (dialogue1, then A2, A3, A4) and at most one
+        /// Runs on every tick. The flags form a chain (dialogue1, then 2, 3, 4) and at most one
         /// is ever set, so only the current stage reads keys. Each stage clears its own flag before
         /// its first await. Otherwise later ticks would re-enter the same stage while its lines are
         /// still playing.
@@ -292,7 +292,7 @@ namespace SuicidalPersonOnLedge
                     // keys pressed during the exchange are ignored. The next stage's block is
                     // checked in this same call straight away, so a key still held at this point
                     // would advance it at once.
-                    dialogueA2 = true;
+                    dialogue2 = true;
                     Notification("Press Y to contintue reassuring the subject.");
                     Notification("OR, H: 'You're right, there is nothing to live for");
                 }
@@ -319,11 +319,11 @@ namespace SuicidalPersonOnLedge
                 }
 
             }
-            if (dialogueA2)
+            if (dialogue2)
             {
                 if (Function.Call<bool>(Hash.IS_CONTROL_PRESSED, 0, 246))
                 {
-                    dialogueA2 = false;
+                    dialogue2 = false;
                     DrawSubtitle("[YOU]: Come on ma'am. Come down from there.", 3000);
                     await Delay(3500);
                     DrawSubtitle("[SUBJECT]: Why! I've got nothing left!", 3000);
@@ -336,13 +336,13 @@ namespace SuicidalPersonOnLedge
                     await Delay(3500);
                     DrawSubtitle("[SUBJECT]: But the demons! They grip too tight!.", 3000);
                     await Delay(3500);
-                    dialogueA3 = true;
+                    dialogue3 = true;
                     Notification("Y: 'Calm down, it's all in your head.'");
                     Notification("H: 'Tell me about it, what's going on?'");
                 }
                 else if (Function.Call<bool>(Hash.IS_CONTROL_PRESSED, 0, 101))
                 {
-                    dialogueA2 = false;
+                    dialogue2 = false;
                     DrawSubtitle("[YOU]: You're right, there is nothing to live for", 3000);
                     await Delay(3500);
                     DrawSubtitle("[SUBJECT]: You aren't supposed to say that!", 3000);
@@ -357,11 +357,11 @@ namespace SuicidalPersonOnLedge
                     Notification("The subject has jumped to their death.");
                 }
             }
-            if (dialogueA3)
+            if (dialogue3)
             {
                 if (Function.Call<bool>(Hash.IS_CONTROL_PRESSED, 0, 246))
                 {
-                    dialogueA3 = false;
+                    dialogue3 = false;
                     DrawSubtitle("[YOU]: Calm down, it's all in your head..", 3000);
                     await Delay(3500);
                     DrawSubtitle("[SUBJECT]: Yes... my head. That's the issue!", 3000);
@@ -381,7 +381,7 @@ namespace SuicidalPersonOnLedge
                 }
                 else if (Function.Call<bool>(Hash.IS_CONTROL_PRESSED, 0, 101))
                 {
-                    dialogueA3 = false;
+                    dialogue3 = false;
                     DrawSubtitle("[YOU]: Tell me about it, what's going on?", 3000);
                     await Delay(3500);
                     DrawSubtitle("[SUBJECT]: I can't listen to them anymore.", 3000);
@@ -394,16 +394,16 @@ namespace SuicidalPersonOnLedge
                     await Delay(3500);
                     DrawSubtitle("[SUBJECT]: They tell me to jump. To finish it.", 3000);
                     await Delay(3500);
-                    dialogueA4 = true;
+                    dialogue4 = true;
                     Notification("Y: 'Listen to my voice. Focus on it.'");
                     Notification("H: 'Listen to it. Does it say anything else?'");
                 }
             }
-            if (dialogueA4)
+            if (dialogue4)
             {
                 if (Function.Call<bool>(Hash.IS_CONTROL_PRESSED, 0, 246))
                 {
-                    dialogueA4 = false;
+                    dialogue4 = false;
                     DrawSubtitle("[YOU]: Listen to my voice. Focus on it.", 3000);
                     await Delay(3500);
                     DrawSubtitle("[SUBJECT]: O...Ok. I will.", 3000);
@@ -432,7 +432,7 @@ namespace SuicidalPersonOnLedge
                 }
                 else if (Function.Call<bool>(Hash.IS_CONTROL_PRESSED, 0, 101))
                 {
-                    dialogueA4 = false;
+                    dialogue4 = false;
                     DrawSubtitle("[YOU]: Listen to it. Does it say anything else?", 3000);
                     await Delay(3500);
                     DrawSubtitle("[SUBJECT]: It's so loud. Like somebody in my ear.", 3000);

@@ -3,7 +3,6 @@ using CitizenFX.Core.Native;
 using CitizenFX.Core;
 using System.Threading.Tasks;
 using System;
-using System.Security.Permissions;
 
 namespace SuicidalPersonOnLedge
 {
@@ -21,8 +20,7 @@ namespace SuicidalPersonOnLedge
 
         public SuicidalPersonOnBridge()
         {
-            Vector3 location1 = new Vector3(255.287f, -1842.768f, 27.198f);
-            InitBase(location1);
+            InitBase(new Vector3(255.287f, -1842.768f, 27.198f));
             ShortName = "Suicidal Person On Ledge";
             CalloutDescription = "A person who appears to be in a distressed state has been reported as standing on a ledge and threatening to jump. Please respond and try to negotiate them down! \n CAUTION: Do not approach the person too closely, or you may spook them! Get close enough to speak to them and talk them down! \nDuring the callout, use H and Y when prompted to speak to them.";
             ResponseCode = 3;

@@ -133,14 +133,14 @@ namespace SuicidalPersonOnLedge
         public Vector3[] jobcoords = { new Vector3(255.287f, -1842.768f, 27.198f), new Vector3(-228.23f, -1787.262f, 30.361f), new Vector3(758.8987f, -547.1234f, 40.21024f), new Vector3(591.5629f, -869.33234f, 42.562874f), new Vector3(262.782f, 2864.829f, 74.016f), new Vector3(1704.438f, 3290.468f, 52.844f), new Vector3(-182.945f, 6330.458f, 37.085f), new Vector3(-1911.971f, 4625.239f, 58.503f), new Vector3(-2569.197f, 3353.473f, 24.64f), new Vector3(1893.571f, -766.177f, 97.263f), new Vector3(1113.185f, 398.864f, 92.405f) };
         private void CheckDept()
         {
-            var PlayerData = GetPlayerData();
+            var playerData = GetPlayerData();
             // Callsign must not be null: every branch calls StartsWith on it. Department is
             // compared with exact, case-sensitive string equality.
-            var callsign = (string)PlayerData.Callsign;
-            var dept = (string)PlayerData.Department;
+            var callsign = playerData.Callsign;
+            var dept = playerData.Department;
             Debug.WriteLine(callsign);
             Debug.WriteLine(dept);
-            if (PlayerData.Department == "Los Santos Police Department")
+            if (playerData.Department == "Los Santos Police Department")
             {
                 // jobcoords index ranges: 0-3 are city spots, 4-6 county spots, 7-10 highway
                 // spots. Random.Next excludes its upper bound, so Next(0, 4) yields 0 to 3 and
@@ -168,7 +168,7 @@ namespace SuicidalPersonOnLedge
                     }
                 }
             }
-            else if (PlayerData.Department == "Blaine County Sheriffs Office")
+            else if (playerData.Department == "Blaine County Sheriffs Office")
             {
                 if (callsign.StartsWith("LSPD") || callsign.StartsWith("CITY"))
                 {
@@ -186,7 +186,7 @@ namespace SuicidalPersonOnLedge
                     jobSelect = random.Next(4, 7);
                 }
             }
-            else if (PlayerData.Department == "San Andreas Highway Patrol")
+            else if (playerData.Department == "San Andreas Highway Patrol")
             {
                 if (callsign.StartsWith("LSPD") || callsign.StartsWith("CITY"))
                 {
@@ -212,7 +212,7 @@ namespace SuicidalPersonOnLedge
                     jobSelect = random.Next(7, 11);
                 }
             }
-            else if (PlayerData.Department != "San Andreas Highway Patrol" || PlayerData.Department != "Los Santos Police Department" || PlayerData.Department != "Blaine County Sheriffs Office")
+            else if (playerData.Department != "San Andreas Highway Patrol" || playerData.Department != "Los Santos Police Department" || playerData.Department != "Blaine County Sheriffs Office")
             {
                 Debug.WriteLine("SCP: Department not found, Using callsign only.");
                 // If no prefix matches, jobSelect keeps its previous value, which is 0 for a new
